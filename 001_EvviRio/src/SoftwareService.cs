@@ -5,7 +5,6 @@ namespace EvviRio;
 
 using IWshRuntimeLibrary;
 using System.Linq;
-using System.Management.Automation;
 using static System.Net.Mime.MediaTypeNames;
 using File = System.IO.File;
 

@@ -1,0 +1,8 @@
+namespace EvviRio.Models;
+
+public enum SoftwareType
+{
+    VR,
+    Utility,
+    Remote
+}
