@@ -12,11 +12,12 @@ public class InstallerTests : IDisposable
     private readonly string _dir = Directory.CreateTempSubdirectory("evvirio").FullName;
     private readonly string _previousDirectory = Environment.CurrentDirectory;
     private readonly string _previousHome = Environment.GetEnvironmentVariable("HOME");
+    private const string SteamEntry = "Valve.Steam\tSteam";
 
     public InstallerTests()
     {
         Environment.SetEnvironmentVariable("STUB_PACKAGES_DIR", _dir);
-        File.WriteAllLines(Path.Combine(_dir, "winget.available"), new[] { "Valve.Steam", "Mikrotik.Winbox" });
+        File.WriteAllLines(Path.Combine(_dir, "winget.available"), new[] { SteamEntry, "Mikrotik.Winbox\tWinbox" });
         File.WriteAllLines(Path.Combine(_dir, "choco.available"), new[] { "sidequest", "discord", "vcredist140", "some-app-x64", "tool" });
     }
 
@@ -49,7 +50,7 @@ public class InstallerTests : IDisposable
     public void E1_InstallsAPackageThroughWinget()
     {
         Assert.True(new Steam().Install());
-        Assert.Equal(new[] { "Valve.Steam" }, Installed("winget"));
+        Assert.Equal(new[] { SteamEntry }, Installed("winget"));
     }
 
     [Fact]
@@ -95,7 +96,7 @@ public class InstallerTests : IDisposable
         var delay = settings.SteamVRDelayInstallCheck;
         settings.SteamVRDelayInstallCheck = 100;
         // Telling that Steam is missing takes the registry, which this machine lacks.
-        File.WriteAllLines(Path.Combine(_dir, "winget.installed"), new[] { "Valve.Steam" });
+        File.WriteAllLines(Path.Combine(_dir, "winget.installed"), new[] { SteamEntry });
         Environment.CurrentDirectory = _dir;
         Environment.SetEnvironmentVariable("HOME", _dir);
         Directory.CreateDirectory(Path.Combine(_dir, "Desktop"));
@@ -122,7 +123,7 @@ public class InstallerTests : IDisposable
     [Fact]
     public void E4_TellsWhetherASoftwareIsInstalled()
     {
-        File.WriteAllLines(Path.Combine(_dir, "winget.installed"), new[] { "Valve.Steam" });
+        File.WriteAllLines(Path.Combine(_dir, "winget.installed"), new[] { SteamEntry });
         File.WriteAllLines(Path.Combine(_dir, "choco.installed"), new[] { "sidequest" });
 
         Assert.True(new Steam().IsInstalled());
@@ -133,7 +134,7 @@ public class InstallerTests : IDisposable
     [Fact]
     public void E5_Uninstalls()
     {
-        File.WriteAllLines(Path.Combine(_dir, "winget.installed"), new[] { "Valve.Steam" });
+        File.WriteAllLines(Path.Combine(_dir, "winget.installed"), new[] { SteamEntry });
         File.WriteAllLines(Path.Combine(_dir, "choco.installed"), new[] { "sidequest" });
 
         Assert.True(new Steam().Uninstall());
