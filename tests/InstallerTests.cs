@@ -33,6 +33,8 @@ public class InstallerTests : IDisposable
         return File.Exists(path) ? File.ReadAllLines(path) : Array.Empty<string>();
     }
 
+    private static string Stubs(string path) => Path.Combine(AppContext.BaseDirectory, path);
+
     private static byte[] Script(string body) => Encoding.ASCII.GetBytes("#!/bin/sh\n" + body + "\n");
 
     /// <summary>
@@ -175,9 +177,18 @@ public class InstallerTests : IDisposable
         var settings = SettingsService.GetSettings();
         var delay = settings.SteamVRDelayInstallCheck;
         settings.SteamVRDelayInstallCheck = 0;
+        // As the README's command: the stand-ins' packages, the installers in the download folder
+        // and steamcmd.exe in Steam's default folder, relative to the working folder here.
         Environment.CurrentDirectory = _dir;
-        var downloads = Path.Combine(_dir, "downloads");
-        using var server = new TestServer(new() { [settings.StreamingAssistant.AppName] = Script("") });
+        Environment.SetEnvironmentVariable("HOME", _dir);
+        foreach (var file in Directory.GetFiles(Stubs("packages")))
+            File.Copy(file, Path.Combine(_dir, Path.GetFileName(file)), true);
+        var downloads = Directory.CreateDirectory(Path.Combine(_dir, "downloads")).FullName;
+        foreach (var file in Directory.GetFiles(Stubs("installers"), "*Setup.exe"))
+            File.Copy(file, Path.Combine(downloads, Path.GetFileName(file)));
+        var steam = Directory.CreateDirectory(Path.Combine(_dir, @"C:\Program Files (x86)\Steam")).FullName;
+        File.Copy(Stubs("installers/steamcmd.exe"), Path.Combine(steam, settings.Steamcmd.AppName));
+        using var server = new TestServer(Directory.GetFiles(Stubs("installers")).ToDictionary(Path.GetFileName, File.ReadAllBytes));
         var output = new StringWriter();
         var console = Console.Out;
         Console.SetOut(output);
@@ -192,11 +203,13 @@ public class InstallerTests : IDisposable
         }
 
         var lines = output.ToString().Split('\n');
-        Assert.Contains("16 SideQuest Done", lines);
-        Assert.Contains("17 Steam Done", lines);
-        Assert.Contains("26 WinBox Done", lines);
-        foreach (var appId in new[] { 18, 19, 20, 21, 23, 24, 25, 27, 32 })
-            Assert.Contains(lines, line => line.StartsWith(appId + " ") && line.EndsWith(" Error"));
-        Assert.True(File.Exists(Path.Combine(downloads, settings.StreamingAssistant.AppName)));
+        // The other five end in Error: their check reads the registry, which this machine lacks.
+        foreach (var line in new[]
+        {
+            "16 SideQuest Done", "17 Steam Done", "32 Steam Link Done", "18 SteamVR Done", "19 Streaming Assistant Done",
+            "20 Sublime Text Error", "21 Telegram Error", "27 TightVNC Error", "23 Virtual Desktop Streamer Error",
+            "24 VIVE Streaming Hub Done", "25 VNC Viewer Error", "26 WinBox Done"
+        })
+            Assert.Contains(line, lines);
     }
 }
