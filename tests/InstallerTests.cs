@@ -203,7 +203,7 @@ public class InstallerTests : IDisposable
         }
 
         var lines = output.ToString().Split('\n');
-        // The other five end in Error: their check reads the registry, which this machine lacks.
+        // The five that end in Error check the registry, which this machine lacks.
         foreach (var line in new[]
         {
             "16 SideQuest Done", "17 Steam Done", "32 Steam Link Done", "18 SteamVR Done", "19 Streaming Assistant Done",
