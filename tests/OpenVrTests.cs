@@ -85,7 +85,7 @@ public class OpenVrTests : IDisposable
     }
 
     [Fact]
-    public void V1_WaitsWithoutDevicesWhenNoHmdIsFound()
+    public void V1_WaitsWithoutDevicesUntilAnHmdIsFound()
     {
         var devices = Path.Combine(_config, "devices.json");
         File.WriteAllText(devices, """[{"class":"Controller","serial":"C1","tracked":true,"pose":[[1,0,0,0],[0,1,0,0],[0,0,1,0]]}]""");
@@ -98,6 +98,10 @@ public class OpenVrTests : IDisposable
         Assert.Null(_api.TrackedDevices);
         Assert.Null(_api.CurrentUniverseId);
         Assert.Null(_api.GetDevicePose(null));
+
+        File.Copy(Path.Combine(AppContext.BaseDirectory, "devices.json"), devices, true);
+        Until(() => _api.TrackedDevices != null);
+        Assert.Equal(1546471392ul, _api.CurrentUniverseId);
     }
 
     [Fact]
@@ -236,7 +240,7 @@ public class OpenVrTests : IDisposable
         Start();
 
         Assert.True(_api.EnableGrid());
-        Assert.Equal("#FF00000", SimulatedRuntime.Settings["steamvr/gridColor"]);
+        Assert.Equal("#FF000000", SimulatedRuntime.Settings["steamvr/gridColor"]);
         Assert.True(_api.DisableGrid());
         Assert.Equal("#00000000", SimulatedRuntime.Settings["steamvr/gridColor"]);
     }

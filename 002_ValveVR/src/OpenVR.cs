@@ -74,7 +74,8 @@ namespace Valve.VR
                 // Every element of the two 3x4 pose matrices is averaged, so the new origin lies
                 // halfway between the controllers, e.g. translations x=0.2 and x=-0.4 give x=-0.1.
                 var pose = GetMidpoint(a, b);
-                SetZeroPoseAndPlayArea(pose, playArea, bounds);
+                if (!SetZeroPoseAndPlayArea(pose, playArea, bounds))
+                    return null;
 
                 return pose;
             }
@@ -222,7 +223,7 @@ namespace Valve.VR
         {
             var result = EVRSettingsError.None;
 
-            OpenVR.Settings.SetString("steamvr", "gridColor", "#FF00000", ref result);
+            OpenVR.Settings.SetString("steamvr", "gridColor", "#FF000000", ref result);
 
             return result == EVRSettingsError.None;
         }
@@ -394,9 +395,8 @@ namespace Valve.VR
                 Console.ForegroundColor = ConsoleColor.Red;
                 Console.WriteLine($"[OpenVR] initialized with error {e}");
 
-                //  ignore no_cable as a work around for a link compatible HMD not connected
-                if (e != EVRInitError.Init_HmdNotFound)
-                    OpenVR.Init(ref e, EVRApplicationType.VRApplication_Background);
+                //  Init_HmdNotFound is tried again too, as a link compatible HMD may be connected later
+                OpenVR.Init(ref e, EVRApplicationType.VRApplication_Background);
 
                 try { await Task.Delay(1000, token); }
                 catch (OperationCanceledException) { }
