@@ -43,7 +43,7 @@ namespace EvviRio
 
             try
             {
-                HttpClient httpClient = new HttpClient();
+                using HttpClient httpClient = new HttpClient();
 
                 if (!Directory.Exists(downPath))
                 {

@@ -44,7 +44,8 @@ public class SteamVR : ISoftware
             CloseSteamProcess();
 
             log.Information("Install SteamCMD");
-            InstallSteamCMD();
+            if (!InstallSteamCMD())
+                return false;
 
             log.Information("Launch SteamCMD");
             LaunchAndInstall();
@@ -115,7 +116,8 @@ public class SteamVR : ISoftware
         {
             foreach (var proc in steamProcs)
             {
-                proc.Kill();
+                using (proc)
+                    proc.Kill();
             }
         }
         catch { }
@@ -127,7 +129,7 @@ public class SteamVR : ISoftware
         {
             string args = $" +login anonymous +app_update {_steamVRId} +quit";
 
-            Process proc = new()
+            using Process proc = new()
             {
                 StartInfo =
                 {
@@ -196,7 +198,7 @@ public class SteamVR : ISoftware
         var steamvrPath = Path.Combine(GetSteamPath(), SettingsService.GetSettings().VRmonitorPath);
         try
         {
-            var steamVrProc = Process.Start(steamvrPath);
+            using var steamVrProc = Process.Start(steamvrPath);
             Task.Delay(SettingsService.GetSettings().SteamVRDelayInstallCheck).Wait();
             steamVrProc.Kill();
         }
