@@ -1,5 +1,5 @@
 // Stand-in for Valve's OpenVR C# binding together with the SteamVR runtime and its devices: only the
-// types and members that 002_ValveVR calls. Init reads the simulated devices from the JSON file named
+// types and members that src/Valve/VR calls. Init reads the simulated devices from the JSON file named
 // by the OPENVR_DEVICES environment variable (see devices.json); every answer comes from that state,
 // and what the program tells the runtime is kept in SimulatedRuntime for a run or a test to read.
 namespace Valve.VR
