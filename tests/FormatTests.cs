@@ -7,7 +7,7 @@ using Valve.VR.Model;
 namespace Tests;
 
 /// <summary>
-/// Jobs V11 to V13: the chaperone file's JSON with its converters, pose maths and Utils.ToUtf8.
+/// The chaperone file's JSON with its converters, pose maths and Utils.ToUtf8.
 /// </summary>
 public class FormatTests
 {
@@ -15,7 +15,7 @@ public class FormatTests
         """{"jsonid":"chaperone_info","universes":[{"time":"Mon Dec 14 17:00:00 2026","universeID":"18446744073709551615"}],"version":5}""";
 
     [Fact]
-    public void V11_ReadsAndWritesTheChaperoneFile()
+    public void ReadsAndWritesTheChaperoneFile()
     {
         var info = ChaperoneInfoHelper.FromJson(Chaperone);
 
@@ -32,13 +32,13 @@ public class FormatTests
     [InlineData("\"time\":\"Mon Dec 14 17:00:00 2026\"", "\"time\":\"Tue Dec 14 17:00:00 2026\"")]
     [InlineData("\"universeID\":\"18446744073709551615\"", "\"universeID\":\"-1\"")]
     [InlineData("\"universeID\":\"18446744073709551615\"", "\"universeID\":\"18446744073709551616\"")]
-    public void V11_ConvertersRefuseWhatTheFileCannotHold(string value, string refused)
+    public void ConvertersRefuseWhatTheFileCannotHold(string value, string refused)
     {
         Assert.ThrowsAny<Exception>(() => ChaperoneInfoHelper.FromJson(Chaperone.Replace(value, refused)));
     }
 
     [Fact]
-    public void V11_DeviceClassConverterTakesOnlyTheFilesNames()
+    public void DeviceClassConverterTakesOnlyTheFilesNames()
     {
         var config = Directory.CreateTempSubdirectory("openvr").FullName;
         Environment.SetEnvironmentVariable("VR_CONFIG_PATH", config);
@@ -54,7 +54,7 @@ public class FormatTests
     }
 
     [Fact]
-    public void V12_ConvertsBetweenMatricesAndQuaternions()
+    public void ConvertsBetweenMatricesAndQuaternions()
     {
         var rotation = Quaternion.Normalize(new Quaternion(0.1f, 0.7f, 0.2f, 0.6f));
         var matrix = HmdMatrix34Helper.QuatToHmdMatrix(rotation);
@@ -73,7 +73,7 @@ public class FormatTests
     }
 
     [Fact]
-    public void V12_RotatorAndAngles()
+    public void RotatorAndAngles()
     {
         var halfSqrt2 = MathF.Sqrt(0.5f);
         Assert.Equal(new Vector3(0, 90, 0), HmdMatrix34Helper.Rotator(new Quaternion(0, 0, halfSqrt2, halfSqrt2)), new Vector3Comparer());
@@ -89,7 +89,7 @@ public class FormatTests
     }
 
     [Fact]
-    public void V13_CopiesAStringAsZeroEndedUtf8()
+    public void CopiesAStringAsZeroEndedUtf8()
     {
         var native = Utils.ToUtf8("Zoë");
         var bytes = new byte[5];

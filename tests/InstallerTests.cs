@@ -4,7 +4,7 @@ using EvviRio;
 namespace Tests;
 
 /// <summary>
-/// Jobs E1 to E8 with the winget and choco stand-ins (stubs/ on PATH) keeping their state in a
+/// The installers with the winget and choco stand-ins (stubs/ on PATH) keeping their state in a
 /// temporary folder, and a local HTTP server as the installers' server.
 /// </summary>
 public class InstallerTests : IDisposable
@@ -49,14 +49,14 @@ public class InstallerTests : IDisposable
     }
 
     [Fact]
-    public void E1_InstallsAPackageThroughWinget()
+    public void InstallsAPackageThroughWinget()
     {
         Assert.True(new Steam().Install());
         Assert.Equal(new[] { SteamEntry }, Installed("winget"));
     }
 
     [Fact]
-    public void E1_FallsBackToChocolateyWhenWingetFailsOrTheSourceIsChoco()
+    public void FallsBackToChocolateyWhenWingetFailsOrTheSourceIsChoco()
     {
         Assert.True(new Sidequest().Install());
         Assert.Empty(Installed("winget"));
@@ -73,7 +73,7 @@ public class InstallerTests : IDisposable
     }
 
     [Fact]
-    public void E2_InstallsADownloadedInstallerQuietly()
+    public void InstallsADownloadedInstallerQuietly()
     {
         var downloads = Path.Combine(_dir, "downloads");
         var argsFile = Path.Combine(_dir, "args");
@@ -92,7 +92,7 @@ public class InstallerTests : IDisposable
     }
 
     [Fact]
-    public void E3_InstallsSteamVrThroughSteamCmd()
+    public void InstallsSteamVrThroughSteamCmd()
     {
         var settings = SettingsService.GetSettings();
         var delay = settings.SteamVRDelayInstallCheck;
@@ -123,7 +123,7 @@ public class InstallerTests : IDisposable
     }
 
     [Fact]
-    public void E4_TellsWhetherASoftwareIsInstalled()
+    public void TellsWhetherASoftwareIsInstalled()
     {
         File.WriteAllLines(Path.Combine(_dir, "winget.installed"), new[] { SteamEntry });
         File.WriteAllLines(Path.Combine(_dir, "choco.installed"), new[] { "sidequest" });
@@ -134,7 +134,7 @@ public class InstallerTests : IDisposable
     }
 
     [Fact]
-    public void E5_Uninstalls()
+    public void Uninstalls()
     {
         File.WriteAllLines(Path.Combine(_dir, "winget.installed"), new[] { SteamEntry });
         File.WriteAllLines(Path.Combine(_dir, "choco.installed"), new[] { "sidequest" });
@@ -147,7 +147,7 @@ public class InstallerTests : IDisposable
     }
 
     [Fact]
-    public void E6_DownloadsIntoTheFolderOnly()
+    public void DownloadsIntoTheFolderOnly()
     {
         var downloads = Path.Combine(_dir, "downloads");
         using var server = new TestServer(new() { ["setup.exe"] = new byte[] { 1, 2, 3 } });
@@ -162,7 +162,7 @@ public class InstallerTests : IDisposable
     }
 
     [Fact]
-    public void E7_CreatesADesktopShortcut()
+    public void CreatesADesktopShortcut()
     {
         var shortcut = Path.Combine(_dir, "tool.lnk");
 
@@ -172,7 +172,7 @@ public class InstallerTests : IDisposable
     }
 
     [Fact]
-    public void E8_InstallCommandInstallsWhatSettingsMark()
+    public void InstallCommandInstallsWhatSettingsMark()
     {
         var settings = SettingsService.GetSettings();
         var delay = settings.SteamVRDelayInstallCheck;

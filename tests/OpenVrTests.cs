@@ -6,7 +6,7 @@ using Valve.VR.Model;
 namespace Tests;
 
 /// <summary>
-/// Jobs V1 to V10: OpenVrApi with the OpenVR stand-in reading stubs/devices.json, and OpenVR's
+/// OpenVrApi with the OpenVR stand-in reading stubs/devices.json, and OpenVR's
 /// config folder pointed at a temporary folder.
 /// </summary>
 public class OpenVrTests : IDisposable
@@ -64,7 +64,7 @@ public class OpenVrTests : IDisposable
     }
 
     [Fact]
-    public void V1_TracksDevicesAndTheUniverseUntilQuit()
+    public void TracksDevicesAndTheUniverseUntilQuit()
     {
         Start();
 
@@ -85,7 +85,7 @@ public class OpenVrTests : IDisposable
     }
 
     [Fact]
-    public void V1_WaitsWithoutDevicesUntilAnHmdIsFound()
+    public void WaitsWithoutDevicesUntilAnHmdIsFound()
     {
         var devices = Path.Combine(_config, "devices.json");
         File.WriteAllText(devices, """[{"class":"Controller","serial":"C1","tracked":true,"pose":[[1,0,0,0],[0,1,0,0],[0,0,1,0]]}]""");
@@ -105,7 +105,7 @@ public class OpenVrTests : IDisposable
     }
 
     [Fact]
-    public void V2_ReadsTheSavedMultiverse()
+    public void ReadsTheSavedMultiverse()
     {
         WriteFiles();
         File.SetLastWriteTimeUtc(LighthousePath, new DateTime(2026, 3, 1, 0, 0, 0, DateTimeKind.Utc));
@@ -122,7 +122,7 @@ public class OpenVrTests : IDisposable
     }
 
     [Fact]
-    public void V2_MultiverseNeedsTheLighthouseFileAndOneChaperonePerUniverse()
+    public void MultiverseNeedsTheLighthouseFileAndOneChaperonePerUniverse()
     {
         WriteFiles(ChaperoneJson.Replace("\"universes\":[{", "\"universes\":[{\"universeID\":\"42\"},{\"universeID\":\"42\"},{"));
         Assert.Throws<InvalidOperationException>(() => _api.GetMultiverseData());
@@ -133,7 +133,7 @@ public class OpenVrTests : IDisposable
     }
 
     [Fact]
-    public void V3_GetsTheCurrentUniverse()
+    public void GetsTheCurrentUniverse()
     {
         WriteFiles();
         Assert.Null(_api.GetCurrentUniverse());
@@ -146,7 +146,7 @@ public class OpenVrTests : IDisposable
     }
 
     [Fact]
-    public void V4_WritesTheMultiverseKeepingObjectsAndRevision()
+    public void WritesTheMultiverseKeepingObjectsAndRevision()
     {
         WriteFiles();
         Start();
@@ -168,7 +168,7 @@ public class OpenVrTests : IDisposable
     }
 
     [Fact]
-    public void V5_ResetsTheMultiverse()
+    public void ResetsTheMultiverse()
     {
         WriteFiles();
 
@@ -180,7 +180,7 @@ public class OpenVrTests : IDisposable
     }
 
     [Fact]
-    public void V6_GetsADevicePoseBySerialOrTheHmds()
+    public void GetsADevicePoseBySerialOrTheHmds()
     {
         Start();
 
@@ -190,7 +190,7 @@ public class OpenVrTests : IDisposable
     }
 
     [Fact]
-    public void V7_ZeroesThePoseBetweenTheControllers()
+    public void ZeroesThePoseBetweenTheControllers()
     {
         Start();
 
@@ -205,7 +205,7 @@ public class OpenVrTests : IDisposable
     }
 
     [Fact]
-    public void V7_PlayAreaRulesAndExactlyTwoControllers()
+    public void PlayAreaRulesAndExactlyTwoControllers()
     {
         Start();
 
@@ -222,7 +222,7 @@ public class OpenVrTests : IDisposable
     }
 
     [Fact]
-    public void V8_VibratesADeviceForHalfASecond()
+    public void VibratesADeviceForHalfASecond()
     {
         Start();
 
@@ -235,7 +235,7 @@ public class OpenVrTests : IDisposable
     }
 
     [Fact]
-    public void V9_ShowsAndHidesTheGrid()
+    public void ShowsAndHidesTheGrid()
     {
         Start();
 
@@ -246,7 +246,7 @@ public class OpenVrTests : IDisposable
     }
 
     [Fact]
-    public void V10_BacksUpAndRestoresTheLighthouseFile()
+    public void BacksUpAndRestoresTheLighthouseFile()
     {
         WriteFiles();
         var backup = Path.Combine(_config, "backup", "lighthousedb.json");
