@@ -17,7 +17,7 @@ namespace Valve.VR
     public class OpenVrApi
     {
         private static readonly object Lock = new object();
-        private static readonly TimeSpan PollInterval = TimeSpan.FromMilliseconds(20);
+        private static readonly TimeSpan PollInterval = TimeSpan.FromMilliseconds(PollIntervalMilis);
         private const int PollsPerSecond = 50;
         private const int PollIntervalMilis = 20;
         private const float DefaultRoomSize = 1.0f;
@@ -127,18 +127,16 @@ namespace Valve.VR
                     ChaperoneInfo chaperoneInfo = ChaperoneInfoHelper.FromConfigFile();
 
                     // An id of 0 is treated like a missing id and yields no current universe.
-                    ulong? universeId = Valve.VR.Extensions.TrackedDeviceExtension.GetUniverseId(OpenVR.k_unTrackedDeviceIndex_Hmd);
+                    ulong? universeId = TrackedDeviceExtension.GetUniverseId(OpenVR.k_unTrackedDeviceIndex_Hmd);
 
                     if (universeId == null || universeId == 0)
                         return null;
 
-                    var result = new UniverseData
+                    return new UniverseData
                     {
                         LighthouseUniverse = lh_db?.Universes?.SingleOrDefault(r => r.Id == universeId),
                         ChaperoneUniverse = chaperoneInfo?.Universes?.SingleOrDefault(r => r.UniverseId == universeId)
                     };
-
-                    return result;
                 }
                 catch { return null; }
             }
@@ -162,7 +160,7 @@ namespace Valve.VR
                 if (multiverse == null)
                     throw new ArgumentNullException(nameof(multiverse));
 
-                var bs = new LighthouseDb
+                var newLighthouseDb = new LighthouseDb
                 {
                     Universes = multiverse.UniverseCollection.Select(r => r.LighthouseUniverse).ToList(),
                     Objects = lh_db?.Objects,
@@ -177,7 +175,7 @@ namespace Valve.VR
 
                 // The lighthouse file is written before the chaperone file; if the second write
                 // fails the method returns false with the first already replaced.
-                LighthouseDbHelper.ToConfigFile(bs);
+                LighthouseDbHelper.ToConfigFile(newLighthouseDb);
                 ChaperoneInfoHelper.ToConfigFile(cInfo);
 
                 // The live chaperone is reloaded from disk only when OpenVR is running, so the new
@@ -209,7 +207,7 @@ namespace Valve.VR
             {
                 // With 50 polls per second this loop runs 25 times, one 20 ms step each, so the
                 // pulses last about half a second.
-                for (float i = 0; i < PollsPerSecond / 2; i++)
+                for (int i = 0; i < PollsPerSecond / 2; i++)
                 {
                     // Each pulse is given 3000 microseconds on axis 0.
                     OpenVR.System?.TriggerHapticPulse(device.Index, 0, 3000);
@@ -242,17 +240,17 @@ namespace Valve.VR
         {
             try
             {
-                string single_path = OpenVrPathHelper.GetLighthouseDbPath();
+                string lighthouseDbPath = OpenVrPathHelper.GetLighthouseDbPath();
 
                 // Both saved files are deleted, so the next read sees no base stations or
                 // universes until they are written again.
-                if (File.Exists(single_path))
-                    File.Delete(single_path);
+                if (File.Exists(lighthouseDbPath))
+                    File.Delete(lighthouseDbPath);
 
-                string zero_path = OpenVrPathHelper.GetChaperoneInfoPath();
+                string chaperoneInfoPath = OpenVrPathHelper.GetChaperoneInfoPath();
 
-                if (File.Exists(zero_path))
-                    File.Delete(zero_path);
+                if (File.Exists(chaperoneInfoPath))
+                    File.Delete(chaperoneInfoPath);
 
                 return true;
             }
@@ -341,11 +339,7 @@ namespace Valve.VR
 
                 Directory.CreateDirectory(Path.GetDirectoryName(path));
 
-                var json = new OpenVrConfig(steamPath);
-
-                string jsonText = JsonConvert.SerializeObject(json);
-
-                File.WriteAllText(path, jsonText, Encoding.ASCII);
+                File.WriteAllText(path, JsonConvert.SerializeObject(new OpenVrConfig(steamPath)), Encoding.ASCII);
             }
             catch { }
         }
@@ -452,7 +446,7 @@ namespace Valve.VR
                 if (deviceClass == ETrackedDeviceClass.Invalid)
                     return null;
                 
-                var device = new TrackedDevice()
+                return new TrackedDevice()
                 {
                     Index = index,
                     Type = deviceClass,
@@ -464,8 +458,6 @@ namespace Valve.VR
 
                     IsTracked = TrackedDeviceExtension.IsTracked(index)
                 };
-
-                return device;
             }
             catch
             {
@@ -569,7 +561,7 @@ namespace Valve.VR
         /// </summary>
         private static HmdMatrix34_t GetMidpoint(HmdMatrix34_t p1, HmdMatrix34_t p2)
         {
-            var result = new HmdMatrix34_t
+            return new HmdMatrix34_t
             {
                 m0 = (p1.m0 + p2.m0) / 2,
                 m1 = (p1.m1 + p2.m1) / 2,
@@ -586,8 +578,6 @@ namespace Valve.VR
                 m10 = (p1.m10 + p2.m10) / 2,
                 m11 = (p1.m11 + p2.m11) / 2
             };
-
-            return result;
         }
 
         private async Task TrackedDeviceStateUpdate(TimeSpan period, CancellationToken cancellationToken)
