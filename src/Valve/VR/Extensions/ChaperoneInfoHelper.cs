@@ -42,8 +42,7 @@ namespace Valve.VR.Extensions
             // Creates the config folder first so the write also works when it does not exist yet;
             // an existing folder is left as is.
             Directory.CreateDirectory(Path.GetDirectoryName(path));
-            var fileContent = ToJson(self);
-            File.WriteAllText(path, fileContent);
+            File.WriteAllText(path, ToJson(self));
         }
 
         /// <summary>

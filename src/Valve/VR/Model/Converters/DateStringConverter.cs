@@ -48,8 +48,7 @@ namespace Valve.VR.Model.Converters
             }
 
             var value = (DateTime) untypedValue;
-            var convertedDate = value.ToString(DateTimeFormat, Culture);
-            serializer.Serialize(writer, convertedDate);
+            serializer.Serialize(writer, value.ToString(DateTimeFormat, Culture));
         }
     }
 }

@@ -16,9 +16,9 @@ namespace Valve.VR.Model.Converters
 
             // Negative, empty or non-integer text, or a value above ulong.MaxValue, fails TryParse
             // and reaches the exception below.
-            if (ulong.TryParse(serializer.Deserialize<string>(reader), out var timeLastSeen))
+            if (ulong.TryParse(serializer.Deserialize<string>(reader), out var value))
             {
-                return timeLastSeen;
+                return value;
             }
             throw new Exception("Cannot unmarshal type long");
         }
